@@ -68,10 +68,10 @@ namespace Plugin
             PluginPage page2 = new PluginPage();
             // Labels use ID 0, which matches neither button ID, so they can never trigger a
             // command.
-            page2.AddControl(0, ControlType.Label, "This will only work on Windows 2000 or later!");
-            page2.AddControl(0, ControlType.Label, "Are you sure you wish to do this?");
-            page2.AddControl(ID_SHUTDOWN, ControlType.Button, "Shutdown computer");
-            page2.AddControl(ID_RESTART, ControlType.Button, "Restart computer");
+            page2.AddControl(0, ControlType.TEXT, "This will only work on Windows 2000 or later!");
+            page2.AddControl(0, ControlType.TEXT, "Are you sure you wish to do this?");
+            page2.AddControl(ID_SHUTDOWN, ControlType.DO_POSTBACK, "Shutdown computer");
+            page2.AddControl(ID_RESTART, ControlType.DO_POSTBACK, "Restart computer");
             return page2;
         }
         #endregion

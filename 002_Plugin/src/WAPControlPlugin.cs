@@ -85,13 +85,13 @@ namespace Plugin
             // result of that command.
             PluginPage newPage = new PluginPage();
 
-            newPage.AddControl(0, ControlType.Label, "Status: " + WinampInterface.GetStatus());
-            newPage.AddControl(0, ControlType.Label, "Song: " + WinampInterface.GetCurrentSong());
-            newPage.AddControl(ID_PREVTRACK, ControlType.Button, "Prev Track");
-            newPage.AddControl(ID_NEXTTRACK, ControlType.Button, "Next Track");
-            newPage.AddControl(ID_PLAY, ControlType.Button, "Play");
-            newPage.AddControl(ID_PAUSE, ControlType.Button, "Pause");
-            newPage.AddControl(ID_STOP, ControlType.Button, "Stop");
+            newPage.AddControl(0, ControlType.TEXT, "Status: " + WinampInterface.GetStatus());
+            newPage.AddControl(0, ControlType.TEXT, "Song: " + WinampInterface.GetCurrentSong());
+            newPage.AddControl(ID_PREVTRACK, ControlType.DO_POSTBACK, "Prev Track");
+            newPage.AddControl(ID_NEXTTRACK, ControlType.DO_POSTBACK, "Next Track");
+            newPage.AddControl(ID_PLAY, ControlType.DO_POSTBACK, "Play");
+            newPage.AddControl(ID_PAUSE, ControlType.DO_POSTBACK, "Pause");
+            newPage.AddControl(ID_STOP, ControlType.DO_POSTBACK, "Stop");
 
             return newPage;
         }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Plugin;
 using System.Windows.Forms;
+using System.Xml;
 
 namespace WAPControlNET
 {
@@ -35,7 +36,7 @@ namespace WAPControlNET
             {
                 try
                 {
-                    Assembly loadedAssembly = System.Reflection.Assembly.LoadFile(files[i]);
+                    Assembly loadedAssembly = System.Reflection.Assembly.LoadFile(Path.GetFullPath(files[i]));
                     Type instanceType;
                     instanceType = loadedAssembly.GetType("Plugin.WAPControlPlugin");
 
@@ -59,6 +60,33 @@ namespace WAPControlNET
             }
         }
 
+        /// <summary>
+        /// Writes every plug-in's settings in the form PluginSettingsFactory reads at the next start.
+        /// </summary>
+        public void SaveSettings()
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("PluginSettings");
+            doc.AppendChild(root);
+
+            foreach (PluginData data in _pluginList)
+            {
+                XmlElement pluginNode = doc.CreateElement(data.DllName);
+                root.AppendChild(pluginNode);
+
+                Dictionary<string, Setting>.Enumerator settings = data.Instance.Settings.GetEnumerator();
+                while (settings.MoveNext())
+                {
+                    XmlElement settingNode = doc.CreateElement("Setting");
+                    settingNode.SetAttribute("name", settings.Current.Value.name);
+                    settingNode.SetAttribute("value", settings.Current.Value.value);
+                    pluginNode.AppendChild(settingNode);
+                }
+            }
+
+            doc.Save("PluginSettings.xml");
+        }
+
         public PluginPage GetPluginIndexPage()
         {
             PluginPage page = new PluginPage();
@@ -66,7 +94,7 @@ namespace WAPControlNET
             int controlID = 0;
             foreach (PluginData data in _pluginList)
             {
-                page.AddControl(controlID, ControlType.Button, data.Instance.GetPluginName());
+                page.AddControl(controlID, ControlType.PLUGIN_LINK, data.Instance.GetPluginName());
                 controlID++;
             }
 

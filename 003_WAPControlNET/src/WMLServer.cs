@@ -66,13 +66,13 @@ namespace WAPControlNET
                         }
                         else if (pair.Control == "ctrlID")
                         {
-                            PluginPageControl ctrl = new PluginPageControl(int.Parse(pair.Value), ControlType.Undefined, "");
+                            PluginPageControl ctrl = new PluginPageControl(int.Parse(pair.Value), ControlType.POSTED_DATA, "");
                             page.ActivatedControl = ctrl;
                             page.AddControl(ctrl);
                         }
                         else
                         {
-                            page.AddControl(int.Parse(pair.Control), ControlType.Undefined, HttpUtility.UrlDecode(pair.Value));
+                            page.AddControl(int.Parse(pair.Control), ControlType.POSTED_DATA, HttpUtility.UrlDecode(pair.Value));
                         }
                     }
 
@@ -124,33 +124,33 @@ namespace WAPControlNET
 
                 switch (controls[i].GetControlType())
                 {
-                    case ControlType.ListItem:
+                    case ControlType.LINK:
                         ss.Append("<a href=\"?pluginID=" + page.PluginID + "&amp;ctrlID=" + controls[i].ID + "\">" + HttpUtility.HtmlEncode(s) + "</a><br/>");
                         break;
 
-                    case ControlType.TextBox:
+                    case ControlType.INPUTBOX:
                         ss.Append("<input name=\"c" + controls[i].ID + "\" size=\"20\" value=\"" + HttpUtility.HtmlEncode(s) + "\"/>");
                         if (args != "") args += "&amp;";
                         args += controls[i].ID + "=$(c" + controls[i].ID + ")";
                         break;
 
-                    case ControlType.Command:
+                    case ControlType.DO_POSTBACK:
                         ss.Append("<a href=\"?ctrlID=" + controls[i].ID + args + "\">[" + HttpUtility.HtmlEncode(s) + "]</a><br/>");
                         break;
 
-                    case ControlType.CommandValue:
+                    case ControlType.HIDDEN:
                         if (args != "") args += "&amp;";
                         args += controls[i].ID + "=" + HttpUtility.HtmlEncode(controls[i].Data) + "";
                         break;
 
-                    case ControlType.Text:
+                    case ControlType.TEXT:
                         s = s.Replace("<br/>", "[br/]");
                         s = HttpUtility.HtmlEncode(s);
                         s = s.Replace("[br/]", "<br/>");
                         ss.Append(s + "<br/>");
                         break;
 
-                    case ControlType.Button:
+                    case ControlType.PLUGIN_LINK:
                         ss.Append("<a href=\"?pluginID=" + controls[i].ID + "\">" + HttpUtility.HtmlEncode(s) + "</a><br/>");
                         break;
                 }

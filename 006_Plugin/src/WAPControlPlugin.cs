@@ -109,13 +109,13 @@ namespace Plugin
         }
         catch (Exception ex)
         {
-          reply.AddControl(ID_NEXT_PAGE, ControlType.Label, ex.Message);
+          reply.AddControl(ID_NEXT_PAGE, ControlType.TEXT, ex.Message);
         }
         // Stays null when listing the folder fails before any list was built, so the error label
         // is shown alone.
         if (_textFiles != null)
           for (int i = 0; i < _textFiles.Length; i++)
-            reply.AddControl(ID_OPEN_FILE_BASE + i, ControlType.Button, Path.GetFileNameWithoutExtension(_textFiles[i]));   
+            reply.AddControl(ID_OPEN_FILE_BASE + i, ControlType.DO_POSTBACK, Path.GetFileNameWithoutExtension(_textFiles[i]));   
       }
       return reply;
     }
@@ -148,13 +148,13 @@ namespace Plugin
       string visibleText = Encoding.ASCII.GetString(text,0, bytesRead);
 
       // Add the information to the output phone page
-      page.AddControl(ID_NEXT_PAGE, ControlType.Label, visibleText);
-      page.AddControl(ID_PAGE_NUMBER, ControlType.Hidden, pageNbr.ToString());
-      page.AddControl(ID_FILE_NAME, ControlType.Hidden, fileName);
+      page.AddControl(ID_NEXT_PAGE, ControlType.TEXT, visibleText);
+      page.AddControl(ID_PAGE_NUMBER, ControlType.HIDDEN, pageNbr.ToString());
+      page.AddControl(ID_FILE_NAME, ControlType.HIDDEN, fileName);
 
       // If there's more, add the (hideable) option to read the rest of the file
       if (reader.BaseStream.Length >= (pageNbr * pageSize) + pageSize)
-        page.AddControl(ID_NEXT_PAGE, ControlType.Link, "Next Page..");
+        page.AddControl(ID_NEXT_PAGE, ControlType.DO_POSTBACK, "Next Page..");
 
       reader.Close();
     }

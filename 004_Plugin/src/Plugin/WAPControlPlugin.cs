@@ -83,7 +83,7 @@ namespace Plugin {
 					System.Threading.Thread.Sleep(1000);
 				}
 				if (_pop3Client.State == Pop3State.DOWNLOADING) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.AUTO, _pop3Client.StatusString);
+					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
 					newPage.RefreshInterval = 2f;
 				}
 				else if (_pop3Client.State == Pop3State.CONNECTED) {
@@ -99,26 +99,26 @@ namespace Plugin {
 
 				Pop3Message msg = _pop3Client.GetFullMessage(messageID);
 
-				newPage.AddControl((int)ID_NO_ACTION, ControlType.AUTO, "From: " + msg.From );
+				newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "From: " + msg.From );
 				if (msg.Body.Length > 2048) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.AUTO,
+					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT,
 						msg.Body.Substring(0, 2048));
 				}
 				else {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.AUTO, msg.Body);
+					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, msg.Body);
 				}
 				
 				//Save message ID in hiden field
 				newPage.AddControl(ID_MESSAGEID, ControlType.HIDDEN, messageID.ToString());
 
 				//Reply button
-				newPage.AddControl((int)ID_REPLY, ControlType.ACTION, "Reply");
+				newPage.AddControl((int)ID_REPLY, ControlType.DO_POSTBACK, "Reply");
 
 				//Delete button
-				newPage.AddControl((int)ID_DELETE, ControlType.ACTION, "Delete");
+				newPage.AddControl((int)ID_DELETE, ControlType.DO_POSTBACK, "Delete");
 
 				//Inbox button
-				newPage.AddControl((int)ID_INBOX, ControlType.CHILD, "To Inbox");
+				newPage.AddControl((int)ID_INBOX, ControlType.LINK, "To Inbox");
 
 			}
 			else if (page.ActivatedControl.ID == ID_CREATE_MESSAGE) {
@@ -136,7 +136,7 @@ namespace Plugin {
 						page.GetControl((int)ID_BODY).Data);
 				}
 				catch(Exception e) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.AUTO,
+					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT,
 						"Error: " + e.Message);
 				}
 				RenderMainMenu(ref newPage);
@@ -164,20 +164,20 @@ namespace Plugin {
 		}
 
 		private void RenderMainMenu(ref PluginPage page) {
-			page.AddControl((int)ID_INBOX, ControlType.CHILD, "Inbox");
-			page.AddControl((int)ID_CREATE_MESSAGE, ControlType.CHILD, "New Message");
+			page.AddControl((int)ID_INBOX, ControlType.LINK, "Inbox");
+			page.AddControl((int)ID_CREATE_MESSAGE, ControlType.LINK, "New Message");
 		}
 
 		private void RenderNewMessageScreen(ref PluginPage page, string to, string subject) {
 
-			page.AddControl((int)ID_NO_ACTION, ControlType.AUTO, "New Message");
-			page.AddControl((int)ID_NO_ACTION, ControlType.AUTO, "To:");
-			page.AddControl((int)ID_TO, ControlType.TEXTBOX, to);
-			page.AddControl((int)ID_NO_ACTION, ControlType.AUTO, "Subject:");
-			page.AddControl((int)ID_SUBJECT, ControlType.TEXTBOX, subject);
-			page.AddControl((int)ID_NO_ACTION, ControlType.AUTO, "Message:");
-			page.AddControl((int)ID_BODY, ControlType.TEXTBOX, "");
-			page.AddControl((int)ID_SEND_MESSAGE, ControlType.ACTION, "Send");
+			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "New Message");
+			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "To:");
+			page.AddControl((int)ID_TO, ControlType.INPUTBOX, to);
+			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "Subject:");
+			page.AddControl((int)ID_SUBJECT, ControlType.INPUTBOX, subject);
+			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "Message:");
+			page.AddControl((int)ID_BODY, ControlType.INPUTBOX, "");
+			page.AddControl((int)ID_SEND_MESSAGE, ControlType.DO_POSTBACK, "Send");
 
 		}
 
@@ -186,7 +186,7 @@ namespace Plugin {
 
 			foreach(Pop3Message msg in inoxInbox) {
 				page.AddControl((int)(ID_MESSAGE_BASE + msg.Number),
-					ControlType.CHILD, msg.Subject);
+					ControlType.LINK, msg.Subject);
 			}
 		}
 	
