@@ -53,9 +53,9 @@ namespace Plugin
             {
                 string args = "";
                 if (page.ActivatedControl.ID == ID_SHUTDOWN)
-                    args = "Shutdown -s";
+                    args = "-s";
                 else if (page.ActivatedControl.ID == ID_RESTART)
-                    args = "Shutdown -r";
+                    args = "-r";
                 // The setting is upper-cased before comparing, so "true", "True" or "TRUE" all
                 // append -f to force running programs to close.
                 if (Settings.GetSetting("ForceProgramsClose").ToUpper() == "TRUE")

@@ -153,7 +153,7 @@ namespace Plugin
       page.AddControl(ID_FILE_NAME, ControlType.HIDDEN, fileName);
 
       // If there's more, add the (hideable) option to read the rest of the file
-      if (reader.BaseStream.Length >= (pageNbr * pageSize) + pageSize)
+      if (reader.BaseStream.Length > (pageNbr * pageSize) + pageSize)
         page.AddControl(ID_NEXT_PAGE, ControlType.DO_POSTBACK, "Next Page..");
 
       reader.Close();
