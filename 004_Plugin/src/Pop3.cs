@@ -191,7 +191,7 @@ public class Pop3 {
 	//*********************Inbox stuff*************************************
 	
 	public Pop3Message GetFullMessage(int messageNbr) {
-		Pop3Message msg = _inbox[messageNbr - 1];
+		Pop3Message msg = _inbox.Find(m => m.Number == messageNbr);
 		if (msg.Body == null) {
 			DownloadMessageBody(ref msg);
 		}
@@ -275,7 +275,7 @@ public class Pop3 {
 			throw new Pop3Exception(str);
 		}
 
-		_inbox.RemoveAt(rhs.Number - 1);
+		_inbox.Remove(rhs);
 	}
 
 	//************************Transmit stuff**********************************

@@ -145,7 +145,7 @@ namespace Plugin {
 			else if (page.ActivatedControl.ID == ID_DELETE) {
 
 				int messageID = int.Parse(page.GetControl(ID_MESSAGEID).Data);
-				Pop3Message msg = _pop3Client.Inbox[messageID - 1];
+				Pop3Message msg = _pop3Client.Inbox.Find(m => m.Number == messageID);
 
 				_pop3Client.Delete(msg);
 
@@ -154,7 +154,7 @@ namespace Plugin {
 			else if (page.ActivatedControl.ID == ID_REPLY) {
 
 				int messageID = int.Parse(page.GetControl(ID_MESSAGEID).Data);
-				Pop3Message msg = _pop3Client.Inbox[messageID - 1];
+				Pop3Message msg = _pop3Client.Inbox.Find(m => m.Number == messageID);
 
 				RenderNewMessageScreen(ref newPage, msg.From, "RE: " + msg.Subject);
 			}
