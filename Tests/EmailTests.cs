@@ -103,6 +103,8 @@ namespace Tests
                 Assert.DoesNotContain("First", inbox);
                 Assert.Contains("Body of Third", server.Get(Server.Link(inbox, "Third")));
             }
+            // Closing the window ends the POP3 session, which removes the deleted message for good.
+            Assert.Equal(2, Directory.GetFiles(Maildir + "/cur").Length + Directory.GetFiles(Maildir + "/new").Length);
         }
 
         [Fact]
