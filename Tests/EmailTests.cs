@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -30,10 +31,17 @@ namespace Tests
                 File.Delete(file);
             for (int i = 0; i < subjects.Length; i++)
             {
-                File.WriteAllText(Maildir + "/new/" + DateTime.Now.Ticks + "." + i + ".test",
-                    "Date: Mon, 14 Dec 2026 10:00:00 +0000\r\nFrom: Sender <sender" + i + "@localhost>\r\n" +
-                    "Subject: " + subjects[i] + "\r\n\r\nBody of " + subjects[i] + "\r\n");
+                Deliver("From: Sender <sender" + i + "@localhost>\r\nSubject: " + subjects[i] + "\r\n\r\nBody of " + subjects[i] + "\r\n");
             }
+        }
+
+        static int _delivered;
+
+        static string Deliver(string headersAndBody)
+        {
+            string file = Maildir + "/new/" + DateTime.Now.Ticks + "." + _delivered++ + ".test";
+            File.WriteAllText(file, "Date: Mon, 14 Dec 2026 10:00:00 +0000\r\n" + headersAndBody);
+            return file;
         }
 
         /// <summary>
@@ -65,6 +73,24 @@ namespace Tests
                 string reply = server.Get(Server.Link(message, "Reply"));
                 Assert.Contains("<input name=\"c4\" size=\"20\" value=\"sender0@localhost\"/>", reply);
                 Assert.Contains("<input name=\"c5\" size=\"20\" value=\"RE: Hello\"/>", reply);
+            }
+        }
+
+        [Fact]
+        public void MessagesWithABareFromNoSubjectOrAnUnquotedBoundaryAreListedAndOpen()
+        {
+            Mailbox();
+            Deliver("From: bob@localhost\r\nSubject: Bare\r\n\r\nBody of Bare\r\n");
+            Deliver("From: Ann <ann@localhost>\r\n\r\nBody without subject\r\n");
+            Deliver("From: Cy <cy@localhost>\r\nSubject: Parts\r\nContent-Type: multipart/mixed; boundary=XyZ123\r\n\r\n" +
+                "--XyZ123\r\nContent-Type: text/plain\r\n\r\nPlain part\r\n--XyZ123--\r\n");
+            using (Server server = Start())
+            {
+                string inbox = Inbox(server, server.Open("Email Client"));
+
+                Assert.Contains("From: bob@localhost<br/>Body of Bare<br/>", server.Get(Server.Link(inbox, "Bare")));
+                Assert.Contains("Body without subject", server.Get(Server.Link(inbox, "(no subject)")));
+                Assert.Contains("From: cy@localhost<br/>Plain part<br/>", server.Get(Server.Link(inbox, "Parts")));
             }
         }
 
@@ -108,12 +134,21 @@ namespace Tests
         }
 
         [Fact]
-        public void UnreachablePop3ServerShowsTheErrorAndTheServerGoesOn()
+        public void Pop3ErrorsAreShownAndTheServerGoesOn()
         {
             // Nothing listens on this loopback address: .ci/mail-servers binds POP3 to 127.0.0.1.
             using (Server server = Start("127.0.0.2"))
             {
                 Assert.Contains("Error: ", Inbox(server, server.Open("Email Client")));
+                Assert.Contains("Email Client", server.Get("/"));
+            }
+
+            // A message the POP3 server cannot read gets an error reply while the list downloads.
+            Mailbox("Readable");
+            Process.Start("chmod", "000 " + Deliver("Subject: Unreadable\r\n\r\nBody\r\n")).WaitForExit();
+            using (Server server = Start())
+            {
+                Assert.Contains("Error: -ERR", Inbox(server, server.Open("Email Client")));
                 Assert.Contains("Email Client", server.Get("/"));
             }
         }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Text;
 using Plugin;
 using WAPControlNET;
 using Xunit;
@@ -47,6 +48,31 @@ namespace Tests
 
                 Assert.Contains("Error: Object reference not set", page);
                 Assert.Contains("Text Reader", server.Get("/"));
+            }
+        }
+
+        [Fact]
+        public void ClientsThatHangUpAndARequestThatFillsTheBufferAreServedAndTheServerGoesOn()
+        {
+            using (Server server = new Server())
+            {
+                byte[] request = Encoding.ASCII.GetBytes("GET / HTTP/1.1\r\n\r\n");
+                for (int i = 0; i < 20; i++)
+                {
+                    using (TcpClient client = new TcpClient("127.0.0.1", server.Port))
+                    {
+                        client.LingerState = new LingerOption(true, 0);
+                        client.GetStream().Write(request, 0, request.Length);
+                    }
+                }
+
+                string header = "GET / HTTP/1.1\r\nUser-Agent: ";
+                request = Encoding.ASCII.GetBytes(header + new string('a', 4096 - header.Length - 4) + "\r\n\r\n");
+                using (TcpClient client = new TcpClient("127.0.0.1", server.Port))
+                {
+                    client.GetStream().Write(request, 0, request.Length);
+                    Assert.Contains("Text Reader", new StreamReader(client.GetStream()).ReadToEnd());
+                }
             }
         }
 

@@ -57,10 +57,18 @@ namespace WAPControlNET
             if (_socket.Connected)
             {
                 byte[] buffer = new byte[4096];
-                _socket.Receive(buffer);
+                int received = 0;
+                try
+                {
+                    received = _socket.Receive(buffer);
+                    rd.IPAddress = _socket.RemoteEndPoint.ToString();
+                }
+                catch (SocketException)
+                {
+                    // The client hung up before its request was read: it is served as an empty request.
+                }
                 string ss = Encoding.ASCII.GetString(buffer);
-                rd.Request = ss.Substring(0, ss.IndexOf("\0"));
-                rd.IPAddress = _socket.RemoteEndPoint.ToString();
+                rd.Request = ss.Substring(0, received);
 
                 return rd;
             }
@@ -104,10 +112,7 @@ namespace WAPControlNET
 
         public void CloseConnection()
         {
-            if (_socket.Connected)
-            {
-                _socket.Close(500);
-            }
+            _socket.Close(500);
         }
     }
 }

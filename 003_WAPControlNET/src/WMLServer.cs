@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Plugin;
 using System.Web;
+using System.Net.Sockets;
 
 namespace WAPControlNET
 {
@@ -140,7 +141,7 @@ namespace WAPControlNET
 
                     case ControlType.HIDDEN:
                         if (args != "") args += "&amp;";
-                        args += controls[i].ID + "=" + HttpUtility.HtmlEncode(controls[i].Data) + "";
+                        args += controls[i].ID + "=" + HttpUtility.UrlEncode(controls[i].Data) + "";
                         break;
 
                     case ControlType.TEXT:
@@ -172,7 +173,14 @@ namespace WAPControlNET
             response += wml;
 
 
-            _tcpServer.SendDataToClient(response);
+            try
+            {
+                _tcpServer.SendDataToClient(response);
+            }
+            catch (SocketException)
+            {
+                // The client hung up: there is no one left to answer.
+            }
             _tcpServer.CloseConnection();
         }
     }

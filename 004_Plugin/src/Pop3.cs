@@ -63,6 +63,7 @@ public class Pop3 {
 
 		string str = Response();
 		if (str.Substring(0,3) != "+OK") {
+			_tcpClient.Close();
 			throw new Pop3Exception(str);
 		}
 
@@ -71,6 +72,7 @@ public class Pop3 {
 
 		str = Response();
 		if (str.Substring(0,3) != "+OK") {
+			_tcpClient.Close();
 			throw new Pop3Exception(str);
 		}
 
@@ -79,6 +81,7 @@ public class Pop3 {
 
 		str = Response();
 		if (str.Substring(0, 3) != "+OK") {
+			_tcpClient.Close();
 			throw new Pop3Exception(str);
 		}
 
@@ -105,7 +108,16 @@ public class Pop3 {
 		_statusString = "Downloading inbox list...";
 		State = Pop3State.DOWNLOADING;
 		
-		Thread thrd = new Thread(new ThreadStart(DownloadInboxListing));
+		Thread thrd = new Thread(delegate() {
+			try {
+				DownloadInboxListing();
+			}
+			catch (Exception e) {
+				_statusString = "Error: " + e.Message;
+				_tcpClient.Close();
+				State = Pop3State.NOT_CONNECTED;
+			}
+		});
 		thrd.Start();
 	}
 
@@ -129,6 +141,9 @@ public class Pop3 {
 			str = Response();
 			if (str == ".\r\n") {
 				break;
+			}
+			if (str == "") {
+				throw new Pop3Exception("Connection closed by the server");
 			}
 			nbr++;
 			_inbox.Add(new Pop3Message(nbr));
@@ -165,6 +180,9 @@ public class Pop3 {
 			if (str == ".\r\n") {
 				break;
 			}
+			if (str == "") {
+				throw new Pop3Exception("Connection closed by the server");
+			}
 			data = data + str;
 		}
 
@@ -173,7 +191,7 @@ public class Pop3 {
 		string dataUpper = data.ToUpper();
 
 		beginpos = dataUpper.IndexOf("\r\nFROM:") + 8;
-		if (data.IndexOf("<", beginpos) < data.IndexOf("\n", beginpos)) {
+		if (data.IndexOf("<", beginpos) != -1 && data.IndexOf("<", beginpos) < data.IndexOf("\n", beginpos)) {
 			beginpos = data.IndexOf("<", beginpos) + 1;
 			endpos    = data.IndexOf(">", beginpos);
 		}
@@ -182,9 +200,13 @@ public class Pop3 {
 		}
 		msg.From = data.Substring(beginpos, endpos - beginpos);
 		
-		beginpos = dataUpper.IndexOf("\r\nSUBJECT:") + 11;
-		endpos   = data.IndexOf("\n", beginpos) - 1;
-		msg.Subject = data.Substring(beginpos, endpos - beginpos);
+		msg.Subject = "(no subject)";
+		beginpos = dataUpper.IndexOf("\r\nSUBJECT:");
+		if (beginpos != -1) {
+			beginpos += 11;
+			endpos   = data.IndexOf("\n", beginpos) - 1;
+			msg.Subject = data.Substring(beginpos, endpos - beginpos);
+		}
 		#endregion Download subject
 	}
 
@@ -218,6 +240,9 @@ public class Pop3 {
 			if (str == ".\r\n") {
 				break;
 			}
+			if (str == "") {
+				throw new Pop3Exception("Connection closed by the server");
+			}
 			data = data + str;
 		}
 
@@ -233,8 +258,8 @@ public class Pop3 {
 			return;
 		}
 
-		beginpos += 10;
-		endpos    = data.IndexOf("\"", beginpos) - 2; //Not first ..., but one before last ...
+		beginpos += (data[beginpos + 9] == '"') ? 10 : 9;
+		endpos    = data.IndexOfAny(new char[] { '"', ';', '\r' }, beginpos) - 2; //Not first ..., but one before last ...
 		boundary  = data.Substring(beginpos, endpos - beginpos);
 		
 		//Find non-attachment part

@@ -136,10 +136,10 @@ namespace Plugin
 
     private void RenderTextFilePage(ref PluginPage page, string fileName, int pageNbr)
     {
-      StreamReader reader = File.OpenText(fileName);
-
       int pageSize = int.Parse(Settings.GetSetting("PageSize"));
       byte[] text = new byte[pageSize];
+
+      StreamReader reader = File.OpenText(fileName);
 
       // Get to the page requested and read it
       reader.BaseStream.Seek((pageNbr * pageSize), SeekOrigin.Begin);

@@ -89,6 +89,9 @@ namespace Plugin {
 				else if (_pop3Client.State == Pop3State.CONNECTED) {
 					RenderInbox(ref newPage);
 				}
+				else {
+					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
+				}
 
 			}
 			else if (page.ActivatedControl.ID > ID_MESSAGE_BASE) {
