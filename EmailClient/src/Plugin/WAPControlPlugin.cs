@@ -83,45 +83,45 @@ namespace Plugin {
 					System.Threading.Thread.Sleep(1000);
 				}
 				if (_pop3Client.State == Pop3State.DOWNLOADING) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
+					newPage.AddControl(ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
 					newPage.RefreshInterval = 2f;
 				}
 				else if (_pop3Client.State == Pop3State.CONNECTED) {
 					RenderInbox(ref newPage);
 				}
 				else {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
+					newPage.AddControl(ID_NO_ACTION, ControlType.TEXT, _pop3Client.StatusString);
 				}
 
 			}
 			else if (page.ActivatedControl.ID > ID_MESSAGE_BASE) {
 				//Message
-				int messageID = (int)page.ActivatedControl.ID - ID_MESSAGE_BASE;
+				int messageID = page.ActivatedControl.ID - ID_MESSAGE_BASE;
 
 				System.Diagnostics.Trace.WriteLine("Opening message: " + messageID.ToString());
 
 				Pop3Message msg = _pop3Client.GetFullMessage(messageID);
 
-				newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "From: " + msg.From );
+				newPage.AddControl(ID_NO_ACTION, ControlType.TEXT, "From: " + msg.From );
 				if (msg.Body.Length > 2048) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT,
+					newPage.AddControl(ID_NO_ACTION, ControlType.TEXT,
 						msg.Body.Substring(0, 2048));
 				}
 				else {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT, msg.Body);
+					newPage.AddControl(ID_NO_ACTION, ControlType.TEXT, msg.Body);
 				}
 				
 				//Save message ID in hiden field
 				newPage.AddControl(ID_MESSAGEID, ControlType.HIDDEN, messageID.ToString());
 
 				//Reply button
-				newPage.AddControl((int)ID_REPLY, ControlType.DO_POSTBACK, "Reply");
+				newPage.AddControl(ID_REPLY, ControlType.DO_POSTBACK, "Reply");
 
 				//Delete button
-				newPage.AddControl((int)ID_DELETE, ControlType.DO_POSTBACK, "Delete");
+				newPage.AddControl(ID_DELETE, ControlType.DO_POSTBACK, "Delete");
 
 				//Inbox button
-				newPage.AddControl((int)ID_INBOX, ControlType.LINK, "To Inbox");
+				newPage.AddControl(ID_INBOX, ControlType.LINK, "To Inbox");
 
 			}
 			else if (page.ActivatedControl.ID == ID_CREATE_MESSAGE) {
@@ -134,12 +134,12 @@ namespace Plugin {
 						Settings.GetSetting("SmtpServer"));
 					
 					smtp.Send(Settings.GetSetting("ReplyEmailAddress"),
-						page.GetControl((int)ID_TO).Data,
-						page.GetControl((int)ID_SUBJECT).Data,
-						page.GetControl((int)ID_BODY).Data);
+						page.GetControl(ID_TO).Data,
+						page.GetControl(ID_SUBJECT).Data,
+						page.GetControl(ID_BODY).Data);
 				}
 				catch(Exception e) {
-					newPage.AddControl((int)ID_NO_ACTION, ControlType.TEXT,
+					newPage.AddControl(ID_NO_ACTION, ControlType.TEXT,
 						"Error: " + e.Message);
 				}
 				RenderMainMenu(ref newPage);
@@ -167,28 +167,28 @@ namespace Plugin {
 		}
 
 		private void RenderMainMenu(ref PluginPage page) {
-			page.AddControl((int)ID_INBOX, ControlType.LINK, "Inbox");
-			page.AddControl((int)ID_CREATE_MESSAGE, ControlType.LINK, "New Message");
+			page.AddControl(ID_INBOX, ControlType.LINK, "Inbox");
+			page.AddControl(ID_CREATE_MESSAGE, ControlType.LINK, "New Message");
 		}
 
 		private void RenderNewMessageScreen(ref PluginPage page, string to, string subject) {
 
-			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "New Message");
-			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "To:");
-			page.AddControl((int)ID_TO, ControlType.INPUTBOX, to);
-			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "Subject:");
-			page.AddControl((int)ID_SUBJECT, ControlType.INPUTBOX, subject);
-			page.AddControl((int)ID_NO_ACTION, ControlType.TEXT, "Message:");
-			page.AddControl((int)ID_BODY, ControlType.INPUTBOX, "");
-			page.AddControl((int)ID_SEND_MESSAGE, ControlType.DO_POSTBACK, "Send");
+			page.AddControl(ID_NO_ACTION, ControlType.TEXT, "New Message");
+			page.AddControl(ID_NO_ACTION, ControlType.TEXT, "To:");
+			page.AddControl(ID_TO, ControlType.INPUTBOX, to);
+			page.AddControl(ID_NO_ACTION, ControlType.TEXT, "Subject:");
+			page.AddControl(ID_SUBJECT, ControlType.INPUTBOX, subject);
+			page.AddControl(ID_NO_ACTION, ControlType.TEXT, "Message:");
+			page.AddControl(ID_BODY, ControlType.INPUTBOX, "");
+			page.AddControl(ID_SEND_MESSAGE, ControlType.DO_POSTBACK, "Send");
 
 		}
 
 		private void RenderInbox(ref PluginPage page) {
-			List<Pop3Message> inoxInbox = _pop3Client.Inbox;
+			List<Pop3Message> inbox = _pop3Client.Inbox;
 
-			foreach(Pop3Message msg in inoxInbox) {
-				page.AddControl((int)(ID_MESSAGE_BASE + msg.Number),
+			foreach(Pop3Message msg in inbox) {
+				page.AddControl(ID_MESSAGE_BASE + msg.Number,
 					ControlType.LINK, msg.Subject);
 			}
 		}
