@@ -289,10 +289,10 @@ public class Pop3 {
 		#endregion Donwload full message
 	}
 
-	public void Delete(Pop3Message rhs) {
+	public void Delete(Pop3Message msg) {
 		string Command;
 		
-		Command = "DELE " + rhs.Number + _nl;
+		Command = "DELE " + msg.Number + _nl;
 		Write(Command);
 
 		string str = Response();
@@ -300,7 +300,7 @@ public class Pop3 {
 			throw new Pop3Exception(str);
 		}
 
-		_inbox.Remove(rhs);
+		_inbox.Remove(msg);
 	}
 
 	//************************Transmit stuff**********************************
@@ -308,8 +308,7 @@ public class Pop3 {
 	private void Write(string message) {
 
 		ASCIIEncoding encoder = new ASCIIEncoding();
-		byte[] buffer = new byte[1024];
-		buffer = encoder.GetBytes(message);
+		byte[] buffer = encoder.GetBytes(message);
 
 		NetworkStream stream = _tcpClient.GetStream();
 		stream.Write(buffer, 0, buffer.Length);

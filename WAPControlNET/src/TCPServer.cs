@@ -67,8 +67,7 @@ namespace WAPControlNET
                 {
                     // The client hung up before its request was read: it is served as an empty request.
                 }
-                string ss = Encoding.ASCII.GetString(buffer);
-                rd.Request = ss.Substring(0, received);
+                rd.Request = Encoding.ASCII.GetString(buffer, 0, received);
 
                 return rd;
             }

@@ -44,7 +44,7 @@ namespace WAPControlNET
             else if (request.Substring(0, 3) == "GET")
             {
                 int start = 4;
-                int end = request.IndexOf("HTTP/", 4) - 1;
+                int end = request.IndexOf("HTTP/", start) - 1;
 
                 string req = request.Substring(start, end - start);
 
@@ -141,7 +141,7 @@ namespace WAPControlNET
 
                     case ControlType.HIDDEN:
                         if (args != "") args += "&amp;";
-                        args += controls[i].ID + "=" + HttpUtility.UrlEncode(controls[i].Data) + "";
+                        args += controls[i].ID + "=" + HttpUtility.UrlEncode(controls[i].Data);
                         break;
 
                     case ControlType.TEXT:
